@@ -1,0 +1,73 @@
+namespace Infragistics
+{
+	public class SharePointFileRequest : SharePointRequestBase
+	{
+		public override SessionHTTPMethod ResolveHTTPMethod()
+		{
+			return SessionHTTPMethod.POST;
+		}
+
+		public SharePointFileRequest(string contextId, string key, TokenState token, RequestSuccessBlock success, RequestErrorBlock error)
+		: base(contextId, key, token, success, error)
+		{
+			this.SitePath = token.Token.GetEndPoint();
+		}
+
+		public string FilePath { get; set; }
+
+		public string DestinationPath { get; set; }
+
+
+		public override CPDictionary ResolveAdditionalHeaderFields()
+		{
+			CPDictionary json = new CPDictionary();
+			json["Accept"] = "application/json;odata=verbose";
+			return json;
+		}
+
+		public override string ResolveAction()
+		{
+			return "";
+		}
+
+		public override object ProcessJSONResponse(CPJSONObject response)
+		{
+			return null;
+		}
+
+		public override void Error(CloudError message)
+		{
+			base.Error(message);
+		}
+	}
+
+	public class SharePointCopyFileRequest : SharePointFileRequest
+	{
+		public bool OverWriteFile { get; set; }
+
+		public SharePointCopyFileRequest(string contextId, TokenState token, RequestSuccessBlock success, RequestErrorBlock error)
+		: base(contextId, "SharePointCopyFile", token, success, error)
+		{
+			this.OverWriteFile = false;
+		}
+
+		public override string ResolveAction()
+		{
+			return "/web/getfilebyserverrelativeurl('" + FilePath + "')/copyTo('" + DestinationPath + "')";
+		}
+	}
+
+	public class SharePointMoveFileRequest : SharePointFileRequest
+	{
+		public SharePointMoveFileRequest(string contextId, TokenState token, RequestSuccessBlock success, RequestErrorBlock error)
+		: base(contextId, "SharePointMoveFile", token, success, error)
+		{
+			this.SitePath = token.Token.GetEndPoint();
+		}
+
+		public override string ResolveAction()
+		{
+			return "/web/getfilebyserverrelativeurl('" + FilePath + "')/MoveTo('" + DestinationPath + "')";
+		}
+	}
+}

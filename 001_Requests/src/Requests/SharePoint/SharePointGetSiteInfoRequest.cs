@@ -1,0 +1,33 @@
+namespace Infragistics
+{
+	public class SharePointGetSiteInfoRequest : SharePointRequestBase
+	{
+		public SharePointGetSiteInfoRequest(string contextId, TokenState token, RequestSuccessBlock success, RequestErrorBlock error)
+		: base(contextId, "SharePointGetSiteInfo", token, success, error)
+		{
+			this.SitePath = token.Token.GetEndPoint();
+		}
+
+		public override SessionHTTPMethod ResolveHTTPMethod()
+		{
+			return SessionHTTPMethod.GET;
+		}
+
+		public override CPDictionary ResolveAdditionalHeaderFields()
+		{
+			CPDictionary json = new CPDictionary();
+			json["Accept"] = "application/json";
+			return json;
+		}
+
+		public override string ResolveAction()
+		{
+			return "/web?$select=Title";
+		}
+
+		public override object ProcessJSONResponse(CPJSONObject response)
+		{
+			return response;
+		}
+	}
+}
