@@ -1,0 +1,10 @@
+namespace Infragistics
+{
+    public static class CPStringUtility
+    {
+        public static bool IsNullOrEmpty(string s)
+        {
+            return string.IsNullOrEmpty(s);
+        }
+    }
+}
