@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 
 namespace Infragistics
 {
@@ -27,8 +28,14 @@ namespace Infragistics
             {
                 return null;
             }
-            CPDictionary dictionary = NativeJSONUtility.Parse(json) as CPDictionary;
-            return dictionary == null ? null : new CPJSONObject(dictionary);
+            try
+            {
+                return CreateFromJSONObject(NativeJSONUtility.Parse(json));
+            }
+            catch (JsonReaderException)
+            {
+                return null;
+            }
         }
 
         public static CPJSONObject CreateFromJSONObject(object json)
