@@ -606,7 +606,7 @@ namespace Infragistics.Reveal.Core.Sql
 			else
 				sb.Append(ordinal);
 
-			if (sortNode.Collation == CollationType.NoCase && this.dataTypeInferenceHelper.GetDashboardDataType(sortNode.SortKey) == DashboardDataType.STRING)
+			if (sortNode.Collation == CollationType.NoCase && this.dataTypeInferenceHelper.GetDashboardDataType(sortNode.SortKey) == DashboardDataType.String)
 			{
 				//perform case insensitive sorting
 				if (this.sqlDialect.Collate )
@@ -834,7 +834,7 @@ namespace Infragistics.Reveal.Core.Sql
 			}
 		}
 
-		private static void AppendLimit(StringBuilder strb, BaseTableNode node)
+		private void AppendLimit(StringBuilder strb, BaseTableNode node)
 		{
 			if (!NativeNullableUtility.IsNullInt(node.Limit))
 			{

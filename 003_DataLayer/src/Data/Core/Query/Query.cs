@@ -165,7 +165,10 @@ namespace Infragistics.Reveal.Core.Query
         protected override void VisitSummarization(SummarizationNode node)
         {
             InternalVisitBaseTableExpression(node);
-            Found(node.PostSummarizationCondition);
+            if (node.PostSummarizationCondition != null)
+            {
+                Found(node.PostSummarizationCondition);
+            }
         }
 
         protected override void VisitTable(TableNode node)

@@ -28,5 +28,10 @@ namespace Infragistics.Reveal.Core.Query
             else
                 return new TableSubQueryNode(newTable.QueryNodeClearingDefineList());
         }
+
+        internal override DashboardDataType? InferType(Func<ExpressionNode, DashboardDataType> resolveChildExpressionType, Func<string, DashboardDataType> columnTypeResolver)
+        {
+            return QueryTableExpression.Projection.FieldList[0].InferType(resolveChildExpressionType, columnTypeResolver);
+        }
     }
 }

@@ -1,0 +1,8 @@
+namespace Infragistics.Reveal.Core.Utils
+{
+    public enum SpecifierType
+    {
+        Date,
+        Time
+    }
+}
