@@ -20,7 +20,7 @@ namespace Infragistics.Reveal.E2Adapter {
             errorHandler.Invoke(new ReportPlusError("This is not a sql-based provider"));
         }
 
-        public void RunColumnsQuery(IDataLayerRequestContext requestContext, IQuery query, int maxRowsToRead, DataLayerObjectSuccessBlock handler, DataLayerErrorBlock errorHandler) {
+        public override void RunColumnsQuery(IDataLayerRequestContext requestContext, IQuery query, int maxRowsToRead, DataLayerObjectSuccessBlock handler, DataLayerErrorBlock errorHandler) {
             var loader = this._dataLayerContext.Dataset.GetNewDataLoader(false, false, requestContext.UserContext);
 
             DataLayerSuccessBlock subFinisher = () => {

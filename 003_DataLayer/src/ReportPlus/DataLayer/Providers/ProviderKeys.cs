@@ -1,0 +1,7 @@
+namespace Infragistics.ReportPlus.DataLayer.Providers
+{
+    public static class ProviderKeys
+    {
+        public const string ServerAggregationMode = "ServerAggregationMode";
+    }
+}
