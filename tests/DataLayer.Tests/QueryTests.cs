@@ -43,6 +43,7 @@ namespace DataLayer.Tests
             Assert.Equal("Summarization0,Projection1,Function2,FieldReference3,AndOperation1,Comparison2,FieldReference3,Constant3,Not2,IsNull3,FieldReference4", Walk(query, false));
             Assert.Equal("FieldReference3,Function2,Projection1,FieldReference3,Constant3,Comparison2,FieldReference4,IsNull3,Not2,AndOperation1,Summarization0", Walk(query, true));
             Assert.Equal("Summarization0,Projection1,Function2,FieldReference3,AndOperation1,Comparison2", Walk(query, false, typeof(ComparisonNode)));
+            Assert.Equal("FieldReference3,Function2,Projection1,FieldReference3,Constant3,Comparison2", Walk(query, true, typeof(ComparisonNode)));
             List<object> path = null;
             DFSVisitor.Visit(query, (p, node) => (path = node is ConstantNode ? new List<object>(p) : null) == null);
             Assert.Equal(new List<object> { query, where, ((AndOperationNode)where).Operands[0] }, path);

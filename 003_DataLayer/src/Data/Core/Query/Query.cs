@@ -263,7 +263,7 @@ namespace Infragistics.Reveal.Core.Query
             this.path.Add(node);
             this.Visit(node);
             this.path.RemoveAt(this.path.Count - 1);
-            if (postOrderTraversal)
+            if (postOrderTraversal && !Stop)
             {
                 Stop = InvokeCallback(node);
             }
