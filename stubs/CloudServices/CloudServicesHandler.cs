@@ -281,7 +281,7 @@ namespace CloudServices
         {
             string site = path.Substring(0, path.IndexOf("/_api/web"));
             string rest = path.Substring(site.Length + "/_api/web".Length);
-            Match file = Regex.Match(rest, "^/getfilebyserverrelativeurl\\('(.*)'\\)/(copyTo|MoveTo)\\('(.*)'\\)$");
+            Match file = Regex.Match(rest, "^/getfilebyserverrelativeurl\\('(.*)'\\)/(copyTo|MoveTo)\\((?:strnewurl=)?'(.*)'(?:,boverwrite=(true|false))?\\)$");
             if (rest == "")
             {
                 return Json(HttpStatusCode.OK, new JsonObject { ["Title"] = site.Substring(site.LastIndexOf('/') + 1) });
@@ -295,6 +295,10 @@ namespace CloudServices
             if (!file.Success || !SharePointFiles.Contains(file.Groups[1].Value) || !file.Groups[3].Value.StartsWith(site + "/"))
             {
                 return Json(HttpStatusCode.NotFound, new JsonObject { ["error"] = new JsonObject { ["message"] = new JsonObject { ["value"] = "File Not Found." } } });
+            }
+            if (SharePointFiles.Contains(file.Groups[3].Value) && file.Groups[4].Value != "true")
+            {
+                return Json(HttpStatusCode.BadRequest, new JsonObject { ["error"] = new JsonObject { ["message"] = new JsonObject { ["value"] = "A file with the name " + file.Groups[3].Value + " already exists." } } });
             }
             return Json(HttpStatusCode.OK, new JsonObject { ["d"] = new JsonObject { [file.Groups[2].Value] = null } });
         }

@@ -268,7 +268,9 @@ namespace Requests.Tests
             string file = "/sites/team/Shared Documents/report.docx";
             new SharePointCopyFileRequest("tests", state, Success, Error) { FilePath = file, DestinationPath = "/sites/team/Archive/copy.docx" }.Execute();
             new SharePointMoveFileRequest("tests", state, Success, Error) { FilePath = file, DestinationPath = "/sites/team/Archive/report.docx" }.Execute();
-            Assert.Equal(4, _successes);
+            new SharePointCopyFileRequest("tests", state, Success, Error) { FilePath = file, DestinationPath = "/sites/team/Shared Documents/budget.xlsx", OverWriteFile = true }.Execute();
+            Assert.Null(_error);
+            Assert.Equal(5, _successes);
             Assert.Null(_result);
             Assert.StartsWith("POST https://contoso.sharepoint.com/sites/team/_api/web/getfilebyserverrelativeurl('" + file + "')/MoveTo('/sites/team/Archive/report.docx')", _sent.Sent[3]);
         }

@@ -39,6 +39,11 @@ namespace Infragistics
 		{
 			base.Error(message);
 		}
+
+		protected static string EscapePath(string path)
+		{
+			return path.Replace("'", "''").Replace("#", "%23");
+		}
 	}
 
 	public class SharePointCopyFileRequest : SharePointFileRequest
@@ -53,7 +58,7 @@ namespace Infragistics
 
 		public override string ResolveAction()
 		{
-			return "/web/getfilebyserverrelativeurl('" + FilePath + "')/copyTo('" + DestinationPath + "')";
+			return "/web/getfilebyserverrelativeurl('" + EscapePath(FilePath) + "')/copyTo(strnewurl='" + EscapePath(DestinationPath) + "',boverwrite=" + (OverWriteFile ? "true" : "false") + ")";
 		}
 	}
 
@@ -67,7 +72,7 @@ namespace Infragistics
 
 		public override string ResolveAction()
 		{
-			return "/web/getfilebyserverrelativeurl('" + FilePath + "')/MoveTo('" + DestinationPath + "')";
+			return "/web/getfilebyserverrelativeurl('" + EscapePath(FilePath) + "')/MoveTo('" + EscapePath(DestinationPath) + "')";
 		}
 	}
 }
