@@ -38,12 +38,13 @@ namespace DataLayer.Tests
         public void DfsWalksPreAndPostOrderWithPathsAndStops()
         {
             ExpressionNode where = new AndOperationNode(Q.L(Q.Cmp(ComparisonOperator.Equals, Q.F("Cat"), Q.C("x")), new NotNode(new IsNullNode(Q.F("Ref")))));
-            SummarizationNode query = new SummarizationNode(null, new ProjectionNode(Q.L(new FunctionNode(Functions.AGG_SUM, Q.F("Qty")))), new FromNode(), where, null, null, null, null);
+            FromNode from = new FromNode(new List<object> { new JoinStatementNode("U1", Q.Cmp(ComparisonOperator.Equals, Q.F("Ref"), Q.F("Key", "U1"))) });
+            SummarizationNode query = new SummarizationNode(null, new ProjectionNode(Q.L(new FunctionNode(Functions.AGG_SUM, Q.F("Qty")))), from, where, null, null, null, null);
 
-            Assert.Equal("Summarization0,Projection1,Function2,FieldReference3,AndOperation1,Comparison2,FieldReference3,Constant3,Not2,IsNull3,FieldReference4", Walk(query, false));
-            Assert.Equal("FieldReference3,Function2,Projection1,FieldReference3,Constant3,Comparison2,FieldReference4,IsNull3,Not2,AndOperation1,Summarization0", Walk(query, true));
-            Assert.Equal("Summarization0,Projection1,Function2,FieldReference3,AndOperation1,Comparison2", Walk(query, false, typeof(ComparisonNode)));
-            Assert.Equal("FieldReference3,Function2,Projection1,FieldReference3,Constant3,Comparison2", Walk(query, true, typeof(ComparisonNode)));
+            Assert.Equal("Summarization0,Projection1,Function2,FieldReference3,From1,JoinStatement2,Comparison3,FieldReference4,FieldReference4,AndOperation1,Comparison2,FieldReference3,Constant3,Not2,IsNull3,FieldReference4", Walk(query, false));
+            Assert.Equal("FieldReference3,Function2,Projection1,FieldReference4,FieldReference4,Comparison3,JoinStatement2,From1,FieldReference3,Constant3,Comparison2,FieldReference4,IsNull3,Not2,AndOperation1,Summarization0", Walk(query, true));
+            Assert.Equal("Summarization0,Projection1,Function2,FieldReference3,From1,JoinStatement2,Comparison3", Walk(query, false, typeof(ComparisonNode)));
+            Assert.Equal("FieldReference3,Function2,Projection1,FieldReference4,FieldReference4,Comparison3", Walk(query, true, typeof(ComparisonNode)));
             List<object> path = null;
             DFSVisitor.Visit(query, (p, node) => (path = node is ConstantNode ? new List<object>(p) : null) == null);
             Assert.Equal(new List<object> { query, where, ((AndOperationNode)where).Operands[0] }, path);

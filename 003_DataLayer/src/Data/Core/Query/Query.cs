@@ -184,6 +184,7 @@ namespace Infragistics.Reveal.Core.Query
             }
 
             Found(node.Projection);
+            Found(node.From);
 
             if (node.SearchCondition != null)
             {
@@ -585,12 +586,24 @@ namespace Infragistics.Reveal.Core.Query
                 changesDone = changesDone || newSubQuery != TableSubQuery;
             }
 
+            List<object> newValues = null;
+            if (Values != null)
+            {
+                newValues = new List<object>();
+                foreach (object value in Values)
+                {
+                    object newValue = value is QueryNode queryNode ? queryNode.QueryNodeByReplacingDefines(oldDefinesList, newDefinesList) : value;
+                    newValues.Add(newValue);
+                    changesDone = changesDone || newValue != value;
+                }
+            }
+
             if (!changesDone)
             {
                 return this;
             }
             
-            return new ValueInListNode(newOperand, newSubQuery, Values);
+            return new ValueInListNode(newOperand, newSubQuery, newValues);
         }
 
         internal override DashboardDataType? InferType(
