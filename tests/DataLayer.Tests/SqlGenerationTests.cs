@@ -149,6 +149,9 @@ namespace DataLayer.Tests
             Q.AssertRuns("SELECT \"Name\", (SELECT MAX(\"Qty\") AS _ig_rv_alias_0 FROM \"T\") AS _ig_rv_alias_1 FROM \"T\""
                 + " WHERE (\"Name\" IN ((SELECT \"Name\" FROM \"T\" WHERE (\"Cat\" = @p0))) AND (INSTR(\"Ref\", @p1) > 0)) ORDER BY \"Name\" ASC",
                 "a|4", Q.Generate(query));
+            SummarizationNode categories = new SummarizationNode(null, new ProjectionNode(Q.L(Q.F("Cat"))), new FromNode(), null, null, null, null, null);
+            Q.AssertRuns("SELECT \"Name\" FROM \"T\" WHERE \"Cat\" IN ((SELECT \"Cat\" FROM \"T\" GROUP BY \"Cat\"))", "a;B;c;D",
+                Q.Generate(Q.Table(Q.L(name), new ValueInListNode(Q.F("Cat"), new TableSubQueryNode(categories)))));
         }
 
         [Theory]
@@ -192,9 +195,17 @@ namespace DataLayer.Tests
         {
             SqlDialectBuilder dialect = Q.Sqlite().SetParameterPlaceholderType(SqlParameterPlaceholderType.None).SetDateTimeLiteralFormat(format)
                 .SetGetDateTimeLiteralFunc(useFunc ? d => "DATETIME('" + d.ToString("yyyy-MM-dd") + "')" : null).SetGetTimeLiteralFunc(t => "TIME('" + t + "')");
-            TableNode query = Q.Table(Q.L(Q.C(new DateTime(2024, 1, 2, 3, 4, 5)), Q.C(new TimeSpan(1, 2, 3))));
-
-            Assert.Equal("SELECT " + literal + " AS _ig_rv_alias_0, TIME('01:02:03') AS _ig_rv_alias_1 FROM \"T\"", Q.Generate(query, dialect).Expression);
+            TableNode query = Q.Table(Q.L(Q.C(new DateTime(2024, 1, 2, 3, 4, 5)), Q.C(new TimeSpan(1, 2, 3)), Q.C(1.5)));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("SELECT " + literal + " AS _ig_rv_alias_0, TIME('01:02:03') AS _ig_rv_alias_1, 1.5 AS _ig_rv_alias_2 FROM \"T\"", Q.Generate(query, dialect).Expression);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Theory]

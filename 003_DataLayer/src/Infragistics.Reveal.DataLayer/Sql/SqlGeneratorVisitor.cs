@@ -7,6 +7,7 @@ using Infragistics.ReportPlus.DataLayer.Engine.Util;
 using Infragistics.ReportPlus.DataLayer.Providers.Sql;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -26,7 +27,7 @@ namespace Infragistics.Reveal.Core.Sql
 		private readonly CPDictionary aliasToDataSourceItem;
 		private readonly bool useCTE;
 		private string currentExpression;
-		private readonly List<ExpressionNode> groupByExpressions = new List<ExpressionNode>();
+		private List<ExpressionNode> groupByExpressions = new List<ExpressionNode>();
 		private int subQueryDepth;
 		private bool isSummarization;
 		private BaseTableNode currentTableNode;
@@ -214,7 +215,7 @@ namespace Infragistics.Reveal.Core.Sql
 					}
 				}
                 else
-                    this.currentExpression = value.ToString();
+                    this.currentExpression = Convert.ToString(value, CultureInfo.InvariantCulture);
             }
         }
 		#endregion
@@ -698,9 +699,12 @@ namespace Infragistics.Reveal.Core.Sql
 			}
 
 			var savedTableNode = this.currentTableNode;
+			var savedGroupByExpressions = this.groupByExpressions;
 			this.currentTableNode = node;
+			this.groupByExpressions = new List<ExpressionNode>();
 			this.GenerateBaseTableExpression(node);
 			this.currentTableNode = savedTableNode;
+			this.groupByExpressions = savedGroupByExpressions;
 		}
 
         private void GenerateBaseTableExpression(BaseTableNode node)
@@ -730,7 +734,7 @@ namespace Infragistics.Reveal.Core.Sql
                 sb.Append(currentExpression);
             }
 			//GROUP BY ...
-			if (groupByExpressions.Count > 0 && this.subQueryDepth == 0)
+			if (groupByExpressions.Count > 0)
 			{
 				sb.Append(" GROUP BY ");
 				for(int i = 0; i < groupByExpressions.Count; i++)
