@@ -100,6 +100,11 @@ namespace DataLayer.Tests
             List<TableSchemaColumn> schema = null;
             Provider().GetSchema(engine, new ProviderSchemaRequest { DataSource = dataSource, DataSourceItem = ((List<BaseDataSourceItem>)tables)[1] }, columns => schema = columns, Error);
             Assert.Equal("Id Number,Name String,Color String,CategoryId Number,Price Number", string.Join(",", schema.Select(column => column.Name + " " + column.Type)));
+
+            Engine2ConnectorAdapter withoutMetadata = Engine2ConnectorAdapter.CreateWithSqlConnector("sqlite", SqliteConnector.Dialect(true, true), connector, null, connector, null, null, null);
+            withoutMetadata.VerifyConnection(engine, new ProviderVerifyConnectionRequest { DataSource = dataSource }, () => errors.Add("ok"), Error);
+            withoutMetadata.GetSchema(engine, new ProviderSchemaRequest { DataSource = dataSource, DataSourceItem = Table("Products") }, columns => errors.Add("schema"), Error);
+            Assert.Equal(new[] { "The connector has no database metadata provider", "The connector has no database metadata provider" }, errors.Skip(2));
         }
 
         [Theory]

@@ -187,6 +187,11 @@ namespace Infragistics.Reveal.E2Adapter
 
         public override TaskHandle GetSchema(IDataLayerContext context, ProviderSchemaRequest request, DataLayerSchemaSuccessBlock handler, DataLayerErrorBlock errorHandler)
         {
+            if (this.sqlSchemaAdapter == null)
+            {
+                errorHandler(new ReportPlusError("The connector has no database metadata provider"));
+                return new TaskHandle();
+            }
             return this.sqlSchemaAdapter.GetSchema(context, request, handler, errorHandler);
         }
 

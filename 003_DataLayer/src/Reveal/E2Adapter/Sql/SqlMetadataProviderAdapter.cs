@@ -25,8 +25,11 @@ namespace Infragistics.Reveal.E2Adapter.Sql
             this.connectorId = connectorId;
             this.databaseChecker = databaseChecker;
             this.databaseStore = databaseStore;
-            setupMetadataAction?.Invoke(new ProviderMetadata());
+            this.Metadata = new ProviderMetadata();
+            setupMetadataAction?.Invoke(this.Metadata);
         }
+
+        public ProviderMetadata Metadata { get; private set; }
 
         public List<string> SupportedFunctions { get; set; }
 
@@ -37,6 +40,11 @@ namespace Infragistics.Reveal.E2Adapter.Sql
 
         public TaskHandle GetChildren(IDataLayerContext context, MetadataProviderChildrenRequest request, DataLayerObjectSuccessBlock handler, DataLayerErrorBlock errorHandler)
         {
+            if (dbMetadataProvider == null)
+            {
+                errorHandler(new ReportPlusError("The connector has no database metadata provider"));
+                return new TaskHandle();
+            }
             return dbMetadataProvider.GetTables(request.DataSource, tables =>
             {
                 List<BaseDataSourceItem> items = new List<BaseDataSourceItem>();
