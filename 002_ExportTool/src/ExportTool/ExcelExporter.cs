@@ -31,10 +31,10 @@ namespace Infragistics.ReportPlus.DataLayer
 					sheetPart.Worksheet = new S.Worksheet(data);
 					string name = new string((widget.Title ?? "").Where(c => ":\\/?*[]".IndexOf(c) < 0).ToArray()).Trim();
 					name = name.Substring(0, Math.Min(name.Length, 31));
-					if (name.Length == 0 || !names.Add(name))
+					int fallback = i + 1;
+					while (name.Length == 0 || !names.Add(name))
 					{
-						name = "Sheet" + (i + 1);
-						names.Add(name);
+						name = "Sheet" + fallback++;
 					}
 					sheets.Append(new S.Sheet { Id = workbookPart.GetIdOfPart(sheetPart), SheetId = (uint)(i + 1), Name = name });
 				}
