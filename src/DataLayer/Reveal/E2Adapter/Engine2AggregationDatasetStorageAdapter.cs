@@ -61,9 +61,9 @@ namespace Infragistics.Reveal.E2Adapter {
 
             var runParameters = new RunQueryParameters(dataSource, dataSourceItem, tableNode, loader, selectedFields, Engine2ConnectorAdapter.CreateAliasToDataSourceItemDictionary(dataSourceItem, additionalTables));
             queryRunner.Run(dataLayerContext.ServiceLocatorFactory.Create(dataLayerContext, requestContext), runParameters, () => {
-                var adapterStorage = requestContext as RequestContext;
-                if (adapterStorage != null) {
-                    adapterStorage.ExecutionInfo.RowsLoaded = loader.GetRowCount();
+                var adapterRequestContext = requestContext as RequestContext;
+                if (adapterRequestContext != null) {
+                    adapterRequestContext.ExecutionInfo.RowsLoaded = loader.GetRowCount();
                 }
                 handler.Invoke();
             }, (ReportPlusError e) => {

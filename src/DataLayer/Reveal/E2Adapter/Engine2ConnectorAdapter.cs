@@ -40,7 +40,7 @@ namespace Infragistics.Reveal.E2Adapter
             if (additionalDisabilities != null) {
                 derivedDisabilities.AddAll(additionalDisabilities);
             }
-            return new Engine2ConnectorAdapter(new SqlMetadataProviderAdapter(dbMetadataProvider, dialect, connectorId, dataSourceDatabaseChecker, (ISqlDatabaseStore)null, setupMetadataAction), derivedDisabilities, new SqlQueryLoaderAdapter(sqlQueryLoader, dialect), connectorId, dbMetadataProvider, sspd);
+            return new Engine2ConnectorAdapter(new SqlMetadataProviderAdapter(dbMetadataProvider, dialect, connectorId, dataSourceDatabaseChecker, null, setupMetadataAction), derivedDisabilities, new SqlQueryLoaderAdapter(sqlQueryLoader, dialect), connectorId, dbMetadataProvider, sspd);
         }
 
         public Engine2ConnectorAdapter(SqlMetadataProviderAdapter metadataProvider, CPDictionary disabilities, IQueryLoader queryLoader, string connectorId, IDatabaseMetadataProvider dbMetadataProvider, IProvideServerSideProcessingDelegate psspd, bool supportsAnonymousAuth = false) {

@@ -8,9 +8,9 @@ namespace Infragistics.Reveal.Core.Query
     {
         public object Value { get; private set; }
 
-        public ConstantNode(object v)
+        public ConstantNode(object value)
         {
-            this.Value = v;
+            this.Value = value;
         }
 
         protected override QueryNode QueryNodeByReplacing(QueryNode oldNode, QueryNode newNode)
@@ -40,11 +40,7 @@ namespace Infragistics.Reveal.Core.Query
             if (constantNode == null)
                 return null;
 
-            var nodeStringValue = constantNode.Value as string;
-            if (nodeStringValue == null)
-                return null;
-
-            return nodeStringValue;
+            return constantNode.Value as string;
         }
     }
 }

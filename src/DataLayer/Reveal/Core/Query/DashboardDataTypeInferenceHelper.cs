@@ -38,7 +38,7 @@ namespace Infragistics.Reveal.Core.Query
                         DashboardDataType? type = node.InferType(
                             childNode => (DashboardDataType)NativeNullableUtility.UnwrapNull(typeForNode.Get(childNode.InstanceId)),
                             fieldTypeResolver);
-                        typeForNode[((ExpressionNode) tmpNode).InstanceId] = NativeNullableUtility.WrapEnum(type);   
+                        typeForNode[node.InstanceId] = NativeNullableUtility.WrapEnum(type);   
                     }
                 }
 

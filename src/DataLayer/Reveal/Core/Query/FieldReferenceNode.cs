@@ -33,10 +33,7 @@ namespace Infragistics.Reveal.Core.Query
 
         internal override DashboardDataType? InferType(Func<ExpressionNode, DashboardDataType> resolveChildExpressionType, Func<string, DashboardDataType> columnTypeResolver)
         {
-            var fieldName = this.GetFullFieldName();
-            var type = columnTypeResolver(fieldName);
-
-            return type;
+            return columnTypeResolver(this.GetFullFieldName());
         }
 
         public string GetFullFieldName()

@@ -29,8 +29,8 @@ namespace Infragistics.Reveal.Core.Query
         
         public static void Visit(QueryNode node, FoundNode callback, bool postOrder)
         {
-            DFSVisitor DFSVisitor = new DFSVisitor(callback, postOrder);
-            DFSVisitor.Found(node);
+            DFSVisitor visitor = new DFSVisitor(callback, postOrder);
+            visitor.Found(node);
         }
         
         protected override void VisitAndOperation(AndOperationNode node)
@@ -331,7 +331,7 @@ namespace Infragistics.Reveal.Core.Query
             int size = nodeList.Count;
             for (int i = size - 1; i >= 0; i--)
             {
-                if (((QueryNode)nodeList[i]) is DefineNode)
+                if (nodeList[i] is DefineNode)
                 {
                     return i;
                 }

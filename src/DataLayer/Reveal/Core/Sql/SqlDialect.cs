@@ -9,7 +9,7 @@ namespace Infragistics.Reveal.Core.Sql
         public SqlDialect(
             ReportPlus.DataLayer.Engine.Util.SqlIdentifierDelimiterType identifierDelimiter,
             bool nullsFirstLast,
-            NullSortingBehavior nullSortsFirst,
+            NullSortingBehavior nullSortingBehavior,
             bool ansiSqlLimit,
             bool supportsOffset,
             bool collate,
@@ -28,7 +28,7 @@ namespace Infragistics.Reveal.Core.Sql
         {
             IdentifierDelimiter = identifierDelimiter;
             NullsFirstLast = nullsFirstLast;
-            NullSortingBehavior = nullSortsFirst;
+            NullSortingBehavior = nullSortingBehavior;
             AnsiSqlLimit = ansiSqlLimit;
             SupportsOffset = supportsOffset;
             Collate = collate;

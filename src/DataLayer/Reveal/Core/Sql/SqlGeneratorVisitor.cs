@@ -141,8 +141,7 @@ namespace Infragistics.Reveal.Core.Sql
 		/// <param name="node">ConstantNode</param>
 		protected override void VisitConstant(ConstantNode node)
 		{
-			object value = node.Value;
-			ProcessConstantValue(value);
+			ProcessConstantValue(node.Value);
 		}
 
 		private void ProcessConstantValue(object value)
@@ -287,7 +286,7 @@ namespace Infragistics.Reveal.Core.Sql
 				}
 				else if(functionMappingValue is ISqlExpressionGenerator)
 				{
-					// Generate expressions first and pass the results to IFunctionGenerator
+					// Generate expressions first and pass the results to ISqlExpressionGenerator
 					List<string> sqlExpressions = new List<string>();
 					foreach (ExpressionNode parameterNode in node.Parameters)
 					{
@@ -682,8 +681,7 @@ namespace Infragistics.Reveal.Core.Sql
 				*/
 				var projectionFieldList = node.Projection.FieldList;
 				var fieldList = new List<ExpressionNode>(projectionFieldList);
-				var rawsl = node.SortSpecificationList;
-				var sortSpecList = rawsl?.SortSpecificationList;
+				var sortSpecList = node.SortSpecificationList?.SortSpecificationList;
 
 				for (int i = 0; i < sortSpecList?.Count; i++)
 				{
@@ -709,14 +707,14 @@ namespace Infragistics.Reveal.Core.Sql
 
         private void GenerateBaseTableExpression(BaseTableNode node)
         {
-			bool useCTEOfHasDefines = useCTE && node.DefinesList != null && node.DefinesList.List.Count > 0;
+			bool useCTEForDefines = useCTE && node.DefinesList != null && node.DefinesList.List.Count > 0;
 			// SELECT ...
             StringBuilder sb = new StringBuilder();
             this.VisitProjection(node.Projection);
             sb.Append(currentExpression);
             // FROM xxx
             sb.Append(" FROM ");
-            if (useCTEOfHasDefines)
+            if (useCTEForDefines)
             {
                 sb.Append("dataset_0");
             }
@@ -772,7 +770,7 @@ namespace Infragistics.Reveal.Core.Sql
 				this.AppendOffset(sb, node);
 			}
 
-            if (useCTEOfHasDefines)
+            if (useCTEForDefines)
             {
 				var mainQuery = sb.ToString();
                 var definesPerWithIndex = new List<List<DefineNode>>();

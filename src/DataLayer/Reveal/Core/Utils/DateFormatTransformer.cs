@@ -60,7 +60,7 @@ namespace Infragistics.Reveal.Core.Utils
         public TransformResult Transform( string pattern )
         {
             string _transformedFormat = "";
-            int _state = 0;
+            int _state = NOT_TRANSLATING_DATA;
             char _specifier = '\0';
             int _length = 0;
             char _quote = '\0';
