@@ -3,7 +3,7 @@ using System;
 namespace Infragistics
 {
     /// <summary>
-    /// A provider for generating the Microsoft Entra ID (formerly Azure AD) OAuth2 {@link {@link IOAuthProvider}}.
+    /// A provider for generating the Microsoft Entra ID (formerly Azure AD) OAuth2 <see cref="OAuthProvider"/>.
     /// Credentials can be retrieved via the <a href="https://entra.microsoft.com/">Microsoft Entra
     /// Admin Center</a>.
     /// </summary>
@@ -17,7 +17,7 @@ namespace Infragistics
         {
         }
 
-        public static new IRequest RetrieveUserDataRequest(string contextId, TokenState tokenState, RequestSuccessBlock accountSuccess, RequestErrorBlock error)
+        public static IRequest RetrieveUserDataRequest(string contextId, TokenState tokenState, RequestSuccessBlock accountSuccess, RequestErrorBlock error)
         {
             return new MicrosoftEntraIdGetAccountInfoRequest(contextId, tokenState, accountSuccess, error);
         }

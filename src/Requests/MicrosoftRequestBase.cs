@@ -205,7 +205,6 @@ namespace Infragistics
             return new MicrosoftOAuthProvider(contextId, token.ProviderKeys, false, token.Provider);
         }
 
-        new
         public static HttpRequestBuilder CreateBuilder(string contextId, TokenState tokenState)
         {
             return HttpRequestBuilder.Create(CreateOAuthProvider(contextId, tokenState), tokenState).SetURL(GraphURL + BETA);

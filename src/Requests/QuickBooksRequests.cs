@@ -34,9 +34,9 @@ namespace Infragistics
 		static void ProcessUserDataResponse(RequestSuccessBlock accountSuccess, RequestBase r, object o, CPJSONObject idJson)
 		{
 			CPJSONObject userInfo = (CPJSONObject)o;
-			string relamid = idJson.ResolveStringForKey(RealmIdProperty);
-			userInfo.SetValueForKey(RealmIdProperty, relamid);
-			userInfo.SetValueForKey(QuickBooksUserInfo.UserIdProperty, idJson.ResolveStringForKey("sub") + "|" + relamid);
+			string realmId = idJson.ResolveStringForKey(RealmIdProperty);
+			userInfo.SetValueForKey(RealmIdProperty, realmId);
+			userInfo.SetValueForKey(QuickBooksUserInfo.UserIdProperty, idJson.ResolveStringForKey("sub") + "|" + realmId);
 
 			//set the environment
 			userInfo.SetValueForKey(QuickBooksOAuthProvider.EnvironmentProperty, QuickBooksOAuthProvider.GetEnvironment());

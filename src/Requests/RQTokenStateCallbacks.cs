@@ -70,7 +70,7 @@ namespace Infragistics
 			//us the old one.
 			//this is the behavior we would get in Oauth1
 			if (token.GetRefreshToken() == null)
-				((CPJSONObject)token).SetValueForKey("refresh_token", Code);
+				token.SetValueForKey("refresh_token", Code);
 
 			//update the accessor with the new token
 			_state.Token = token;

@@ -20,9 +20,9 @@ namespace Infragistics
 
 		public override CPDictionary ResolveAdditionalHeaderFields()
 		{
-			CPDictionary json = new CPDictionary();
-			json["Accept"] = "application/json;odata=verbose";
-			return json;
+			CPDictionary headers = new CPDictionary();
+			headers["Accept"] = "application/json;odata=verbose";
+			return headers;
 		}
 
 		public override string ResolveAction()

@@ -15,9 +15,9 @@ namespace Infragistics
 
 		public override CPDictionary ResolveAdditionalHeaderFields()
 		{
-			CPDictionary json = new CPDictionary();
-			json["Accept"] = "application/json";
-			return json;
+			CPDictionary headers = new CPDictionary();
+			headers["Accept"] = "application/json";
+			return headers;
 		}
 
 		public override string ResolveAction()
